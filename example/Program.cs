@@ -1,0 +1,20 @@
+using System;
+
+/// <summary>
+/// Does Unity's part for the scripts in src/: builds the objects a scene file would hold, runs the
+/// player loop, taps as a player would and prints what is on screen. One job a run.
+/// </summary>
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string job = args.Length > 0 ? args[0] : string.Empty;
+        switch (job)
+        {
+            default:
+                Console.WriteLine("usage: dotnet run --project example -- <job>");
+                Console.WriteLine("jobs: game, home, layout");
+                return 2;
+        }
+    }
+}
