@@ -11,6 +11,9 @@ public static class Program
         string job = args.Length > 0 ? args[0] : string.Empty;
         switch (job)
         {
+            case "game": return GameJob.Run(args);
+            case "home": return HomeJob.Run(args);
+            case "layout": return LayoutJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
                 Console.WriteLine("jobs: game, home, layout");

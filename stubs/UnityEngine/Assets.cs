@@ -1,0 +1,96 @@
+// Stands in for Unity's assets: textures, sprites, materials and the Resources folders, which the
+// build copies next to the program. A PNG loads as a Texture2D or a Sprite of the file's size.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum TextureFormat
+    {
+        RGBA32 = 4
+    }
+
+    public enum FilterMode
+    {
+        Point,
+        Bilinear,
+        Trilinear
+    }
+
+    public enum TextureWrapMode
+    {
+        Repeat,
+        Clamp
+    }
+
+    public class Texture : Object
+    {
+        public virtual int width { get; protected set; }
+        public virtual int height { get; protected set; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        private Color32[] pixels;
+
+        public Texture2D(int width, int height, TextureFormat textureFormat = TextureFormat.RGBA32, bool mipChain = true)
+        {
+            this.width = width;
+            this.height = height;
+            pixels = new Color32[width * height];
+        }
+
+        public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
+
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        {
+        }
+    }
+
+    public sealed class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; }
+
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
+            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+    }
+
+    public class Material : Object
+    {
+    }
+
+    public static class Resources
+    {
+        private static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+
+        public static Object Load(string path, Type type)
+        {
+            string file = Path.Combine(Root, path);
+            if ((type == typeof(Texture2D) || type == typeof(Texture) || type == typeof(Sprite)) && File.Exists(file + ".png"))
+            {
+                Texture2D texture = LoadPng(file + ".png");
+                if (type != typeof(Sprite)) return texture;
+                return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            }
+            // Other assets are missing here, which Unity answers with null.
+            return null;
+        }
+
+        private static Texture2D LoadPng(string file)
+        {
+            // A PNG's IHDR chunk holds its width and height as big-endian integers at bytes 16 and 20.
+            byte[] head = new byte[24];
+            using (FileStream s = File.OpenRead(file)) s.Read(head, 0, head.Length);
+            int w = head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19];
+            int h = head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23];
+            return new Texture2D(w, h) { name = Path.GetFileNameWithoutExtension(file) };
+        }
+    }
+}

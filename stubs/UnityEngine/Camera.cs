@@ -1,0 +1,7 @@
+// Stands in for Unity's Camera.
+namespace UnityEngine
+{
+    public sealed class Camera : Behaviour
+    {
+    }
+}

@@ -1,0 +1,196 @@
+// Stands in for Unity's UI (UnityEngine.UI, Canvas, UnityEngine.Events): the components hold what
+// the scripts set; a Button's onClick runs its listeners when the host taps it.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay,
+        ScreenSpaceCamera,
+        WorldSpace
+    }
+
+    public sealed class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
+
+        public Canvas rootCanvas
+        {
+            get
+            {
+                Canvas root = this;
+                for (Transform t = transform.parent; !(t is null); t = t.parent)
+                {
+                    var c = t.GetComponent<Canvas>();
+                    if (c != null) root = c;
+                }
+                return root;
+            }
+        }
+
+        // Rects are worked out whenever they are read, so there is nothing to bring up to date.
+        public static void ForceUpdateCanvases()
+        {
+        }
+    }
+
+    public sealed class CanvasRenderer : Component
+    {
+        private float alpha = 1f;
+
+        public float GetAlpha() => alpha;
+        public void SetAlpha(float value) => alpha = value;
+    }
+
+    public static class RectTransformUtility
+    {
+        /// <summary>With no camera (an overlay canvas) a UI world position is a screen pixel.</summary>
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
+        {
+            localPoint = rect.InverseTransformPoint(screenPoint);
+            return true;
+        }
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray()) call();
+        }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        private Material assignedMaterial;
+
+        public Color color { get; set; } = Color.white;
+        public bool raycastTarget { get; set; } = true;
+
+        public virtual Material material
+        {
+            get => assignedMaterial;
+            set => assignedMaterial = value;
+        }
+
+        public CanvasRenderer canvasRenderer
+        {
+            get
+            {
+                // Unity keeps a CanvasRenderer beside every graphic.
+                var r = GetComponent<CanvasRenderer>();
+                return r ?? gameObject.AddComponent<CanvasRenderer>();
+            }
+        }
+
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public class MaskableGraphic : Graphic
+    {
+    }
+
+    public class Image : MaskableGraphic
+    {
+        public enum Type
+        {
+            Simple,
+            Sliced,
+            Tiled,
+            Filled
+        }
+
+        public Sprite sprite { get; set; }
+        public Type type { get; set; }
+        public bool preserveAspect { get; set; }
+        public float pixelsPerUnitMultiplier { get; set; } = 1f;
+    }
+
+    public struct ColorBlock
+    {
+        public Color normalColor;
+        public Color highlightedColor;
+        public Color pressedColor;
+        public Color selectedColor;
+        public Color disabledColor;
+        public float colorMultiplier;
+        public float fadeDuration;
+
+        public static ColorBlock defaultColorBlock => new ColorBlock
+        {
+            normalColor = Color.white,
+            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
+            pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f),
+            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
+            disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f),
+            colorMultiplier = 1f,
+            fadeDuration = 0.1f
+        };
+    }
+
+    public struct SpriteState
+    {
+        public Sprite highlightedSprite;
+        public Sprite pressedSprite;
+        public Sprite selectedSprite;
+        public Sprite disabledSprite;
+    }
+
+    public class Selectable : Behaviour
+    {
+        public enum Transition
+        {
+            None,
+            ColorTint,
+            SpriteSwap,
+            Animation
+        }
+
+        public bool interactable { get; set; } = true;
+        public Graphic targetGraphic { get; set; }
+        public Transition transition { get; set; } = Transition.ColorTint;
+        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public SpriteState spriteState { get; set; }
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent
+        {
+        }
+
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+}
+
+namespace TMPro
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public class TMP_Text : MaskableGraphic
+    {
+        public string text { get; set; } = string.Empty;
+    }
+
+    public class TextMeshProUGUI : TMP_Text
+    {
+    }
+}
