@@ -1,6 +1,7 @@
 // Stands in for Unity's assets: textures, sprites, materials and the Resources folders, which the
 // build copies next to the program. A PNG loads as a Texture2D or a Sprite of the file's size.
 using System;
+using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine
@@ -60,8 +61,53 @@ namespace UnityEngine
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
     }
 
-    public class Material : Object
+    public sealed class Shader : Object
     {
+        public static Shader Find(string name) => new Shader { name = name };
+    }
+
+    /// <summary>URP's Lit names: the main texture is _BaseMap and the colour _BaseColor.</summary>
+    public sealed class Material : Object
+    {
+        private readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        private readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        private readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
+        public Material(Shader shader)
+        {
+            this.shader = shader;
+            name = shader?.name ?? string.Empty;
+        }
+
+        public Material(Material source)
+        {
+            shader = source.shader;
+            name = source.name;
+            colors = new Dictionary<string, Color>(source.colors);
+            floats = new Dictionary<string, float>(source.floats);
+            textures = new Dictionary<string, Texture>(source.textures);
+        }
+
+        public Shader shader { get; }
+
+        public Texture mainTexture
+        {
+            get => GetTexture("_BaseMap");
+            set => SetTexture("_BaseMap", value);
+        }
+
+        public Color color
+        {
+            get => GetColor("_BaseColor");
+            set => SetColor("_BaseColor", value);
+        }
+
+        public void SetColor(string property, Color value) => colors[property] = value;
+        public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.white;
+        public void SetFloat(string property, float value) => floats[property] = value;
+        public float GetFloat(string property) => floats.TryGetValue(property, out float f) ? f : 0f;
+        public void SetTexture(string property, Texture value) => textures[property] = value;
+        public Texture GetTexture(string property) => textures.TryGetValue(property, out Texture t) ? t : null;
     }
 
     public static class Resources
@@ -79,6 +125,9 @@ namespace UnityEngine
                 if (type != typeof(Sprite)) return texture;
                 return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
             }
+            // A material is a placeholder file: its name is what the scripts can tell apart.
+            if (type == typeof(Material) && File.Exists(file + ".mat"))
+                return new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = Path.GetFileName(file) };
             // Other assets are missing here, which Unity answers with null.
             return null;
         }

@@ -127,6 +127,16 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => World.FindGameObject(name);
+
+        /// <summary>Only the quad is made here: a mesh, a renderer and a collider, as Unity builds it.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = "Default-Material" };
+            go.AddComponent<MeshCollider>();
+            return go;
+        }
     }
 
     public class Component : Object

@@ -103,14 +103,12 @@ namespace UnityEngine
             rotation = r;
         }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {
-            Quaternion q = Quaternion.Euler(eulers);
+            Quaternion q = Quaternion.AngleAxis(angle, axis);
             if (relativeTo == Space.Self) localRotation = localRotation * q;
             else rotation = q * rotation;
         }
-
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position);
 
