@@ -56,6 +56,7 @@ namespace UnityEngine
         public Rect rect { get; private set; }
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
+        public Bounds bounds => new Bounds(Vector3.zero, rect.size / pixelsPerUnit);
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
@@ -130,6 +131,17 @@ namespace UnityEngine
                 return new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = Path.GetFileName(file) };
             // Other assets are missing here, which Unity answers with null.
             return null;
+        }
+
+        /// <summary>A file's sprite, or every sprite of a folder.</summary>
+        public static T[] LoadAll<T>(string path) where T : Object
+        {
+            string folder = Path.Combine(Root, path);
+            string[] files = Directory.Exists(folder) ? Directory.GetFiles(folder, "*.png") : new[] { folder + ".png" };
+            var found = new List<T>();
+            foreach (string file in files)
+                if (Load(Path.ChangeExtension(Path.GetRelativePath(Root, file), null), typeof(T)) is T asset) found.Add(asset);
+            return found.ToArray();
         }
 
         private static Texture2D LoadPng(string file)

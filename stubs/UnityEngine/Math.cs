@@ -155,6 +155,18 @@ namespace UnityEngine
         public override string ToString() => $"(x:{x:F1}, y:{y:F1}, width:{width:F1}, height:{height:F1})";
     }
 
+    public struct Bounds
+    {
+        public Bounds(Vector3 center, Vector3 size)
+        {
+            this.center = center;
+            this.size = size;
+        }
+
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; }
+    }
+
     public struct Color : IEquatable<Color>
     {
         public float r;

@@ -84,6 +84,11 @@ namespace UnityEngine
     public sealed class MeshRenderer : Renderer
     {
     }
+
+    public sealed class SpriteRenderer : Renderer
+    {
+        public Sprite sprite { get; set; }
+    }
 }
 
 namespace UnityEngine.Rendering

@@ -123,6 +123,37 @@ namespace UnityEngine.UI
         public float pixelsPerUnitMultiplier { get; set; } = 1f;
     }
 
+    public class Slider : Selectable
+    {
+    }
+
+    /// <summary>Sizes its rect to the aspect every frame, as Unity's layout pass keeps it.</summary>
+    public class AspectRatioFitter : MonoBehaviour
+    {
+        public enum AspectMode
+        {
+            None,
+            WidthControlsHeight,
+            HeightControlsWidth,
+            FitInParent,
+            EnvelopeParent
+        }
+
+        public AspectMode aspectMode { get; set; }
+        public float aspectRatio { get; set; } = 1f;
+
+        private void Update()
+        {
+            var rect = (RectTransform)transform;
+            if (aspectMode != AspectMode.EnvelopeParent || !(rect.parent is RectTransform parent)) return;
+            // The smallest size of this aspect that covers the whole parent.
+            Vector2 p = parent.rect.size;
+            Vector2 size = p.x / p.y < aspectRatio ? new Vector2(p.y * aspectRatio, p.y) : new Vector2(p.x, p.x / aspectRatio);
+            rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.5f);
+            rect.sizeDelta = size;
+        }
+    }
+
     public struct ColorBlock
     {
         public Color normalColor;
@@ -192,5 +223,11 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text
     {
+    }
+
+    public class TMP_InputField : Selectable
+    {
+        public TMP_Text textComponent { get; set; }
+        public Graphic placeholder { get; set; }
     }
 }
