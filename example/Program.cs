@@ -12,11 +12,12 @@ public static class Program
         switch (job)
         {
             case "game": return GameJob.Run(args);
+            case "groups": return GroupsJob.Run(args);
             case "home": return HomeJob.Run(args);
             case "layout": return LayoutJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, home, layout");
+                Console.WriteLine("jobs: game, groups, home, layout");
                 return 2;
         }
     }

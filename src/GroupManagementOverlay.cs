@@ -283,6 +283,8 @@ public sealed class GroupManagementOverlay : MonoBehaviour
     private void ShowRemovalConfirmation(GroupMemberDto member)
     {
         pendingRemoval = member;
+        // A leave/delete prompt left open must not be what EVET runs for this removal.
+        pendingConfirmAction = null;
         removalConfirmationText.text = $"{member.displayName} gruptan çıkarılsın mı?";
         removalConfirmation.SetActive(true);
         removalConfirmation.transform.SetAsLastSibling();

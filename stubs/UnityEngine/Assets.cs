@@ -49,6 +49,11 @@ namespace UnityEngine
         }
     }
 
+    public enum SpriteMeshType
+    {
+        FullRect
+    }
+
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -58,6 +63,10 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+
+        // The mesh type and the 9-slice border only matter to drawing, which doesn't happen here.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     public class Material : Object
@@ -78,6 +87,13 @@ namespace UnityEngine
                 Texture2D texture = LoadPng(file + ".png");
                 if (type != typeof(Sprite)) return texture;
                 return Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+            }
+            // A .asset file stands for a ScriptableObject (such as a font asset); only its presence counts.
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(file + ".asset"))
+            {
+                var asset = (Object)Activator.CreateInstance(type, true);
+                asset.name = Path.GetFileName(path);
+                return asset;
             }
             // Other assets are missing here, which Unity answers with null.
             return null;

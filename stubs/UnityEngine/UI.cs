@@ -185,9 +185,42 @@ namespace TMPro
     using UnityEngine;
     using UnityEngine.UI;
 
+    public enum TextAlignmentOptions
+    {
+        Center,
+        MidlineLeft
+    }
+
+    public enum TextWrappingModes
+    {
+        Normal,
+        NoWrap
+    }
+
+    [System.Flags]
+    public enum FontStyles
+    {
+        Normal = 0,
+        Bold = 1
+    }
+
+    /// <summary>A font asset; Resources.Load makes one from a .asset file, whose content isn't read.</summary>
+    public class TMP_FontAsset : ScriptableObject
+    {
+    }
+
     public class TMP_Text : MaskableGraphic
     {
         public string text { get; set; } = string.Empty;
+        public TMP_FontAsset font { get; set; }
+        public float fontSize { get; set; } = 36f;
+        public bool enableAutoSizing { get; set; }
+        public float fontSizeMin { get; set; }
+        public float fontSizeMax { get; set; }
+        public FontStyles fontStyle { get; set; }
+        public TextAlignmentOptions alignment { get; set; }
+        public TextWrappingModes textWrappingMode { get; set; }
+        public Vector4 margin { get; set; }
     }
 
     public class TextMeshProUGUI : TMP_Text
