@@ -14,9 +14,10 @@ public static class Program
             case "game": return GameJob.Run(args);
             case "home": return HomeJob.Run(args);
             case "layout": return LayoutJob.Run(args);
+            case "tavla": return TavlaJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, home, layout");
+                Console.WriteLine("jobs: game, home, layout, tavla");
                 return 2;
         }
     }
