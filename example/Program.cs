@@ -15,9 +15,10 @@ public static class Program
             case "groups": return GroupsJob.Run(args);
             case "home": return HomeJob.Run(args);
             case "layout": return LayoutJob.Run(args);
+            case "tavla": return TavlaJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, groups, home, layout");
+                Console.WriteLine("jobs: game, groups, home, layout, tavla");
                 return 2;
         }
     }
