@@ -16,9 +16,10 @@ public static class Program
             case "home": return HomeJob.Run(args);
             case "layout": return LayoutJob.Run(args);
             case "tavla": return TavlaJob.Run(args);
+            case "theme": return ThemeJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, groups, home, layout, tavla");
+                Console.WriteLine("jobs: game, groups, home, layout, tavla, theme");
                 return 2;
         }
     }

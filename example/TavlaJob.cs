@@ -30,6 +30,11 @@ public static class TavlaJob
     public static Board3DView Build()
     {
         RectTransform canvas = Ui.Canvas();
+        // The ad banner's strip along the top; the scene themes show it, and the board keeps below it.
+        RectTransform banner = Ui.Stretch("TopBannerAdSafeArea", canvas);
+        banner.anchorMin = new Vector2(0f, 1f);
+        banner.pivot = new Vector2(0.5f, 1f);
+        banner.sizeDelta = new Vector2(0f, 100f);
         RectTransform panel = Ui.Rect("BoardPanel", canvas, new Vector2(-120f, 0f), new Vector2(1500f, 1040f));
         RectTransform root = Ui.Stretch("BoardRoot", panel);
         RectTransform points = Ui.Stretch("Points", root);
@@ -96,9 +101,16 @@ public static class TavlaJob
         PlayerPrefs.DeleteAll();
         Board3DView view = null;
         Host.RegisterScene("TavlaGame", () => view = Build());
-        Host.LoadScene("TavlaGame");
+        // A boot scene comes first, as in the game, so the scene themes see the board's scene load.
+        Host.RegisterScene("Boot", () => Ui.Canvas());
+        Host.LoadScene("Boot");
+        SceneManager.LoadScene("TavlaGame");
+        Host.RunFrames(1);
         Host.RunSeconds(1f);
 
+        Rect panel = Host.ScreenRect((RectTransform)GameObject.Find("BoardPanel").transform);
+        float boardTop = Camera.WorldToScreenPoint(Board.TransformPoint(new Vector3(0f, 0.25f, Board3DLayout.BoardDepth * 0.5f))).y;
+        Console.WriteLine($"== ad banner {GoogleTestBannerController.LoadedBannerHeightPixels:0} px high at the top; board panel top y {panel.yMax:0}, 3D board's top edge y {boardTop:0}");
         Console.WriteLine("== the opening position: each checker's point, UI screen position, its 3D model's");
         PrintCheckers(view);
         PrintPoints();

@@ -12,12 +12,12 @@ namespace BradaRo.King
         private static readonly Color32 Label = new Color32(244, 226, 190, 255);
 
         /// <summary>
-        /// Clears the scroll view's own background and its viewport's and content's, so the
-        /// scene's background shows behind the group rows.
+        /// Clears the scroll view's own background and its viewport's, so the scene's background
+        /// shows behind the group rows.
         /// </summary>
         public static void MakeContentTransparent(Transform scrollView)
         {
-            foreach (Transform part in new[] { scrollView, scrollView.Find("Viewport"), scrollView.Find("Viewport/Content") })
+            foreach (Transform part in new[] { scrollView, scrollView.Find("Viewport") })
             {
                 Image image = part != null ? part.GetComponent<Image>() : null;
                 if (image == null) continue;
