@@ -11,9 +11,10 @@ public static class Program
         string job = args.Length > 0 ? args[0] : string.Empty;
         switch (job)
         {
+            case "okey": return OkeyJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, home, layout");
+                Console.WriteLine("jobs: game, home, layout, okey");
                 return 2;
         }
     }
