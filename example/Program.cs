@@ -15,11 +15,12 @@ public static class Program
             case "groups": return GroupsJob.Run(args);
             case "home": return HomeJob.Run(args);
             case "layout": return LayoutJob.Run(args);
+            case "okey": return OkeyJob.Run(args);
             case "tavla": return TavlaJob.Run(args);
             case "theme": return ThemeJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, groups, home, layout, tavla, theme");
+                Console.WriteLine("jobs: game, groups, home, layout, okey, tavla, theme");
                 return 2;
         }
     }
