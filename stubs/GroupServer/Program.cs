@@ -145,7 +145,7 @@ api.MapPost("/leave", (Dictionary<string, string> b) =>
             g.Owner = g.Members.OrderBy(m => m.JoinedAt).First().PlayerId;
             newOwnerName = DisplayName(g.Owner);
         }
-        return Action(200, true, false, newOwnerName, "Gruptan ayrıldınız.");
+        return Action(200, true, false, newOwnerName, null);
     }
 });
 
