@@ -13,10 +13,11 @@ public static class Program
         {
             case "game": return GameJob.Run(args);
             case "home": return HomeJob.Run(args);
+            case "king": return KingJob.Run(args);
             case "layout": return LayoutJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, home, layout");
+                Console.WriteLine("jobs: game, home, king, layout");
                 return 2;
         }
     }

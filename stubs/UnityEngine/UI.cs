@@ -127,6 +127,11 @@ namespace UnityEngine.UI
     {
     }
 
+    /// <summary>A graphic's outline effect; nothing is drawn here, scripts only turn it off.</summary>
+    public class Outline : Behaviour
+    {
+    }
+
     /// <summary>Sizes its rect to the aspect every frame, as Unity's layout pass keeps it.</summary>
     public class AspectRatioFitter : MonoBehaviour
     {
