@@ -12,12 +12,14 @@ public static class Program
         switch (job)
         {
             case "game": return GameJob.Run(args);
+            case "groups": return GroupsJob.Run(args);
             case "home": return HomeJob.Run(args);
             case "king": return KingJob.Run(args);
             case "layout": return LayoutJob.Run(args);
+            case "tavla": return TavlaJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, home, king, layout");
+                Console.WriteLine("jobs: game, groups, home, king, layout, tavla");
                 return 2;
         }
     }

@@ -50,6 +50,11 @@ namespace UnityEngine
         }
     }
 
+    public enum SpriteMeshType
+    {
+        FullRect
+    }
+
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
@@ -60,6 +65,10 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+
+        // The mesh type and the 9-slice border only matter to drawing, which doesn't happen here.
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
+            Create(texture, rect, pivot, pixelsPerUnit);
     }
 
     public sealed class Shader : Object
@@ -129,6 +138,13 @@ namespace UnityEngine
             // A material is a placeholder file: its name is what the scripts can tell apart.
             if (type == typeof(Material) && File.Exists(file + ".mat"))
                 return new Material(Shader.Find("Universal Render Pipeline/Lit")) { name = Path.GetFileName(file) };
+            // A .asset file stands for a ScriptableObject (such as a font asset); only its presence counts.
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(file + ".asset"))
+            {
+                var asset = (Object)Activator.CreateInstance(type, true);
+                asset.name = Path.GetFileName(path);
+                return asset;
+            }
             // Other assets are missing here, which Unity answers with null.
             return null;
         }
