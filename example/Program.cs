@@ -17,9 +17,10 @@ public static class Program
             case "king": return KingJob.Run(args);
             case "layout": return LayoutJob.Run(args);
             case "tavla": return TavlaJob.Run(args);
+            case "theme": return ThemeJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, groups, home, king, layout, tavla");
+                Console.WriteLine("jobs: game, groups, home, king, layout, tavla, theme");
                 return 2;
         }
     }
