@@ -16,11 +16,12 @@ public static class Program
             case "home": return HomeJob.Run(args);
             case "king": return KingJob.Run(args);
             case "layout": return LayoutJob.Run(args);
+            case "okey": return OkeyJob.Run(args);
             case "tavla": return TavlaJob.Run(args);
             case "theme": return ThemeJob.Run(args);
             default:
                 Console.WriteLine("usage: dotnet run --project example -- <job>");
-                Console.WriteLine("jobs: game, groups, home, king, layout, tavla, theme");
+                Console.WriteLine("jobs: game, groups, home, king, layout, okey, tavla, theme");
                 return 2;
         }
     }
