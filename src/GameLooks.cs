@@ -43,4 +43,44 @@ public static class GameLooks
         string folder = CurrentTavla.folder;
         return folder == null ? null : Resources.Load<Texture2D>(folder + "/" + name);
     }
+
+    public const string KingChoiceKey = "KingLook";
+
+    public sealed class KingLook
+    {
+        public Color cloth;
+        /// <summary>Resources path of the cloth's texture; empty when the cloth colour stands alone.</summary>
+        public string tableTexture;
+        /// <summary>Resources folder of the look's card art; empty for the default art.</summary>
+        public string folder;
+        public Color cardEdge;
+    }
+
+    private static readonly KingLook[] KingLooks =
+    {
+        new KingLook
+        {
+            cloth = new Color32(38, 3, 16, 255),
+            tableTexture = string.Empty,
+            folder = string.Empty,
+            cardEdge = new Color32(236, 230, 214, 255)
+        },
+        new KingLook
+        {
+            cloth = new Color32(14, 72, 44, 255),
+            tableTexture = "Looks/King/Yesil/table",
+            folder = "Looks/King/Yesil",
+            cardEdge = new Color32(214, 178, 92, 255)
+        }
+    };
+
+    /// <summary>A stored choice that the list doesn't have falls back to the default.</summary>
+    public static KingLook CurrentKing
+    {
+        get
+        {
+            int chosen = PlayerPrefs.GetInt(KingChoiceKey, 0);
+            return KingLooks[chosen >= 0 && chosen < KingLooks.Length ? chosen : 0];
+        }
+    }
 }
