@@ -9,9 +9,9 @@ public static class GameLooks
     public const string ChoiceKey = "GameLook";
 
     // A stored choice that a look list doesn't have falls back to the default.
-    private static T Pick<T>(T[] looks)
+    private static T Pick<T>(string key, T[] looks)
     {
-        int chosen = PlayerPrefs.GetInt(ChoiceKey, 0);
+        int chosen = PlayerPrefs.GetInt(key, 0);
         return looks[chosen >= 0 && chosen < looks.Length ? chosen : 0];
     }
 
@@ -35,7 +35,7 @@ public static class GameLooks
         }
     };
 
-    public static TavlaLook CurrentTavla => Pick(TavlaLooks);
+    public static TavlaLook CurrentTavla => Pick(ChoiceKey, TavlaLooks);
 
     /// <summary>"board", "checker_dark" or "brand" of the current look, or null.</summary>
     public static Texture2D TavlaTexture(string name)
@@ -74,13 +74,5 @@ public static class GameLooks
         }
     };
 
-    /// <summary>A stored choice that the list doesn't have falls back to the default.</summary>
-    public static KingLook CurrentKing
-    {
-        get
-        {
-            int chosen = PlayerPrefs.GetInt(KingChoiceKey, 0);
-            return KingLooks[chosen >= 0 && chosen < KingLooks.Length ? chosen : 0];
-        }
-    }
+    public static KingLook CurrentKing => Pick(KingChoiceKey, KingLooks);
 }

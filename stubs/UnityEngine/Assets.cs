@@ -13,9 +13,7 @@ namespace UnityEngine
 
     public enum FilterMode
     {
-        Point,
-        Bilinear,
-        Trilinear
+        Bilinear
     }
 
     public enum TextureWrapMode
@@ -115,7 +113,6 @@ namespace UnityEngine
         public void SetColor(string property, Color value) => colors[property] = value;
         public Color GetColor(string property) => colors.TryGetValue(property, out Color c) ? c : Color.white;
         public void SetFloat(string property, float value) => floats[property] = value;
-        public float GetFloat(string property) => floats.TryGetValue(property, out float f) ? f : 0f;
         public void SetTexture(string property, Texture value) => textures[property] = value;
         public Texture GetTexture(string property) => textures.TryGetValue(property, out Texture t) ? t : null;
     }

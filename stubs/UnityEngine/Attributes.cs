@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public enum RuntimeInitializeLoadType
     {
-        AfterSceneLoad,
-        BeforeSceneLoad
+        AfterSceneLoad
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -22,7 +22,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] data;
 
-        public byte[] bytes => data;
         public string text => data == null ? null : Encoding.UTF8.GetString(data);
     }
 
@@ -34,7 +33,6 @@ namespace UnityEngine.Networking
     {
         internal UnityWebRequest request;
 
-        public UnityWebRequest webRequest => request;
     }
 
     public sealed class UnityWebRequest : IDisposable
@@ -44,8 +42,7 @@ namespace UnityEngine.Networking
             InProgress,
             Success,
             ConnectionError,
-            ProtocolError,
-            DataProcessingError
+            ProtocolError
         }
 
         private static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };

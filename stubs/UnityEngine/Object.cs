@@ -17,8 +17,7 @@ namespace UnityEngine
 
     public enum FindObjectsSortMode
     {
-        None,
-        InstanceID
+        None
     }
 
     public class Object

@@ -13,12 +13,9 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static int frameCount { get; private set; }
 
         internal static void Advance()
         {
-            frameCount++;
             deltaTime = FrameSeconds * timeScale;
             unscaledDeltaTime = FrameSeconds;
             time += deltaTime;
@@ -29,7 +26,6 @@ namespace UnityEngine
         {
             timeScale = 1f;
             time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
-            frameCount = 0;
         }
     }
 

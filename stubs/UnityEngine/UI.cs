@@ -8,9 +8,7 @@ namespace UnityEngine
 {
     public enum RenderMode
     {
-        ScreenSpaceOverlay,
-        ScreenSpaceCamera,
-        WorldSpace
+        ScreenSpaceOverlay
     }
 
     public sealed class Canvas : Behaviour
@@ -65,8 +63,6 @@ namespace UnityEngine.Events
         private readonly List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
 
         public void Invoke()
         {
@@ -112,9 +108,7 @@ namespace UnityEngine.UI
         public enum Type
         {
             Simple,
-            Sliced,
-            Tiled,
-            Filled
+            Sliced
         }
 
         public Sprite sprite { get; set; }
@@ -133,9 +127,6 @@ namespace UnityEngine.UI
         public enum AspectMode
         {
             None,
-            WidthControlsHeight,
-            HeightControlsWidth,
-            FitInParent,
             EnvelopeParent
         }
 
@@ -156,32 +147,10 @@ namespace UnityEngine.UI
 
     public struct ColorBlock
     {
-        public Color normalColor;
-        public Color highlightedColor;
-        public Color pressedColor;
-        public Color selectedColor;
-        public Color disabledColor;
-        public float colorMultiplier;
-        public float fadeDuration;
-
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white,
-            highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
-            pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f),
-            selectedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f),
-            disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5019608f),
-            colorMultiplier = 1f,
-            fadeDuration = 0.1f
-        };
     }
 
     public struct SpriteState
     {
-        public Sprite highlightedSprite;
-        public Sprite pressedSprite;
-        public Sprite selectedSprite;
-        public Sprite disabledSprite;
     }
 
     public class Selectable : Behaviour
@@ -189,15 +158,13 @@ namespace UnityEngine.UI
         public enum Transition
         {
             None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            ColorTint
         }
 
         public bool interactable { get; set; } = true;
         public Graphic targetGraphic { get; set; }
         public Transition transition { get; set; } = Transition.ColorTint;
-        public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+        public ColorBlock colors { get; set; }
         public SpriteState spriteState { get; set; }
     }
 

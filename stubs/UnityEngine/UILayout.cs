@@ -59,7 +59,6 @@ namespace UnityEngine.UI
         public enum FitMode
         {
             Unconstrained,
-            MinSize,
             PreferredSize
         }
 
