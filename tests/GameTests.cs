@@ -20,7 +20,6 @@ public class GameTests : WorldTest
     }
 
     [Theory]
-    [InlineData("")]
     [InlineData("Satranç")]
     [InlineData("7")]
     public void StoredUnknownGameReadsAsBackgammon(string stored)

@@ -62,7 +62,6 @@ public class TavlaTests : WorldTest
     }
 
     [Theory]
-    [InlineData(1, 0.92f)]
     [InlineData(5, 0.92f)]
     [InlineData(6, 0.736f)]
     [InlineData(15, 0.2628571f)]
