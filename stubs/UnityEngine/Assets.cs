@@ -161,7 +161,7 @@ namespace UnityEngine
         {
             // A PNG's IHDR chunk holds its width and height as big-endian integers at bytes 16 and 20.
             byte[] head = new byte[24];
-            using (FileStream s = File.OpenRead(file)) s.Read(head, 0, head.Length);
+            using (FileStream s = File.OpenRead(file)) s.ReadExactly(head, 0, head.Length);
             int w = head[16] << 24 | head[17] << 16 | head[18] << 8 | head[19];
             int h = head[20] << 24 | head[21] << 16 | head[22] << 8 | head[23];
             return new Texture2D(w, h) { name = Path.GetFileNameWithoutExtension(file) };
