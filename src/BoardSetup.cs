@@ -25,11 +25,6 @@ public class BoardSetup : MonoBehaviour
         Instance = this;
     }
 
-    private void OnDestroy()
-    {
-        if (Instance == this) Instance = null;
-    }
-
     private void Start()
     {
         for (int i = 0; i < OpeningPoints.Length; i++)

@@ -19,11 +19,6 @@ public class GameController : MonoBehaviour
         Instance = this;
     }
 
-    private void OnDestroy()
-    {
-        if (Instance == this) Instance = null;
-    }
-
     public void RollDice()
     {
         CurrentDie1 = Random.Range(1, 7);
