@@ -108,7 +108,6 @@ namespace Game.Tests
             int taken = T("R8") + 52;
             Assert.True(Okey101Bot.WantsDiscard(game, 1));
             Assert.Equal(Okey101Error.None, game.TakeDiscard());
-            Assert.Equal(Okey101Error.TakenDiscardUnused, game.Discard(T("Y2")));
             Assert.True(Okey101Bot.MeldStep(game, 1));
             Assert.DoesNotContain(taken, game.Hands[1]);
             Assert.Contains(T("R13"), game.Hands[1]);

@@ -25,8 +25,7 @@ namespace BradaRo.Okey
         NotOpened,
         DoesNotFit,
         NoOkey,
-        MustKeepTile,
-        TakenDiscardUnused
+        MustKeepTile
     }
 
     /// <summary>A 101 Okey table: the pile, four hands, the melds laid and whose turn it is.</summary>
@@ -68,7 +67,7 @@ namespace BradaRo.Okey
         /// <summary>The seat to play.</summary>
         public int Current { get; private set; }
 
-        /// <summary>The discard taken this turn, -1 when none; it must leave the hand through melds.</summary>
+        /// <summary>The discard taken this turn, -1 when none; the bot spends it on melds first.</summary>
         public int TakenDiscard { get; private set; } = -1;
 
         private List<int> Hand => Hands[Current];
@@ -210,10 +209,6 @@ namespace BradaRo.Okey
             if (!Hand.Contains(tile))
             {
                 return Okey101Error.NotInHand;
-            }
-            if (Hand.Contains(TakenDiscard))
-            {
-                return Okey101Error.TakenDiscardUnused;
             }
             Hand.Remove(tile);
             discard = tile;
