@@ -202,13 +202,10 @@ namespace BradaRo.Okey
 
         public Okey101Error Discard(int tile)
         {
-            if (!drawn)
+            Okey101Error error = CheckHeld(tile);
+            if (error != Okey101Error.None)
             {
-                return Okey101Error.NotDrawn;
-            }
-            if (!Hand.Contains(tile))
-            {
-                return Okey101Error.NotInHand;
+                return error;
             }
             Hand.Remove(tile);
             discard = tile;
@@ -270,15 +267,22 @@ namespace BradaRo.Okey
 
         private Okey101Error CheckTableMove(int tile)
         {
+            Okey101Error error = CheckHeld(tile);
+            if (error != Okey101Error.None)
+            {
+                return error;
+            }
+            return Opened[Current] == Okey101Open.None ? Okey101Error.NotOpened : Okey101Error.None;
+        }
+
+        /// <summary>None when the seat to play has drawn and holds the tile.</summary>
+        private Okey101Error CheckHeld(int tile)
+        {
             if (!drawn)
             {
                 return Okey101Error.NotDrawn;
             }
-            if (!Hand.Contains(tile))
-            {
-                return Okey101Error.NotInHand;
-            }
-            return Opened[Current] == Okey101Open.None ? Okey101Error.NotOpened : Okey101Error.None;
+            return Hand.Contains(tile) ? Okey101Error.None : Okey101Error.NotInHand;
         }
     }
 }
