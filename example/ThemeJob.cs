@@ -36,6 +36,8 @@ public static class ThemeJob
             Ui.Image("SettingsPanel", canvas, Vector2.zero, new Vector2(800f, 600f), Plain);
             Slider slider = Ui.Rect("VolumeSlider", canvas, new Vector2(0f, 100f), new Vector2(600f, 40f)).gameObject.AddComponent<Slider>();
             Ui.Image("Background", slider.transform, Vector2.zero, new Vector2(600f, 40f), Color.gray);
+            Toggle toggle = Ui.Rect("SoundToggle", canvas, Vector2.zero, new Vector2(60f, 60f)).gameObject.AddComponent<Toggle>();
+            Ui.Image("Background", toggle.transform, Vector2.zero, new Vector2(60f, 60f), Color.white);
             Ui.Button("SaveButton", canvas, "KAYDET", new Vector2(0f, -200f), new Vector2(300f, 90f));
         });
         Host.RegisterScene("CreateGroup", () =>

@@ -264,9 +264,9 @@ public sealed class Board3DView : MonoBehaviour
         float height = displayTop - corners[0].y;
         if (width < 8f || height < 8f) return false;
 
-        uiPerWorld = Mathf.Min(width / Board3DLayout.BoardWidth,
-                               height / (Board3DLayout.BoardDepth - reachAdjust)) * fit;
-        float vizWidth = Board3DLayout.BoardWidth * uiPerWorld;
+        float screenPerWorld = Mathf.Min(width / Board3DLayout.BoardWidth,
+                                         height / (Board3DLayout.BoardDepth - reachAdjust)) * fit;
+        float vizWidth = Board3DLayout.BoardWidth * screenPerWorld;
         // uiOffset is half of the margin that fit removes. Placing the board at corners[0].x +
         // uiOffset centres it within the full panel width even though it is shifted to leave room
         // for the side buttons.
@@ -276,12 +276,12 @@ public sealed class Board3DView : MonoBehaviour
         Vector2 screenCenter = new Vector2(
             sideButtons ? corners[0].x + uiOffset + vizWidth * 0.5f
                         : (corners[0].x + corners[2].x) * 0.5f,
-            (corners[0].y + displayTop) * 0.5f + reachAdjust * uiPerWorld * 0.5f);
+            (corners[0].y + displayTop) * 0.5f + reachAdjust * screenPerWorld * 0.5f);
         float halfAngle = viewCamera.fieldOfView * 0.5f * Mathf.Deg2Rad;
-        // The camera height is chosen so that one world unit on the felt plane spans uiPerWorld
-        // screen pixels. Half the screen height equals camHeight * tan(halfFov) * uiPerWorld, so
-        // the vertical field of view and this scale fix the height together.
-        float camHeight = Screen.height * 0.5f / (uiPerWorld * Mathf.Tan(halfAngle));
+        // The camera height is chosen so that one world unit on the felt plane spans
+        // screenPerWorld screen pixels. Half the screen height equals camHeight * tan(halfFov) *
+        // screenPerWorld, so the vertical field of view and this scale fix the height together.
+        float camHeight = Screen.height * 0.5f / (screenPerWorld * Mathf.Tan(halfAngle));
 
         Vector3 planeCenter = board.position + Vector3.up * 0.25f;
         viewCamera.transform.SetPositionAndRotation(

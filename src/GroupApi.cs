@@ -58,7 +58,7 @@ public class GroupApi : MonoBehaviour
 
         string json = JsonUtility.ToJson(data);
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -93,7 +93,7 @@ public class GroupApi : MonoBehaviour
         // The name is URL-escaped so spaces, '&' or '?' in it cannot break the query string.
         string url = $"{BaseUrl}search?groupName={UnityWebRequest.EscapeURL(groupName)}";
 
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
         ServerConfig.AddSession(request);
         yield return request.SendWebRequest();
 
@@ -124,7 +124,7 @@ public class GroupApi : MonoBehaviour
 
         string json = JsonUtility.ToJson(data);
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -224,7 +224,7 @@ public class GroupApi : MonoBehaviour
 
         string json = JsonUtility.ToJson(data);
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -254,7 +254,7 @@ public class GroupApi : MonoBehaviour
 
         string json = JsonUtility.ToJson(data);
 
-        UnityWebRequest request = new UnityWebRequest(url, "POST");
+        using UnityWebRequest request = new UnityWebRequest(url, "POST");
         byte[] bodyRaw = System.Text.Encoding.UTF8.GetBytes(json);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();

@@ -83,7 +83,10 @@ public sealed class GroupManagementOverlay : MonoBehaviour
             image.color = new Color(0.08f, 0.08f, 0.08f, 0.98f);
             // The outline frame is used only when the panel sprite is missing, standing in for the
             // sprite's border.
-            var outline = image.GetComponent<Outline>() ?? image.gameObject.AddComponent<Outline>();
+            // In the editor a missing component comes back as a fake-null object that ?? takes as
+            // present; only Unity's == sees it as null.
+            var outline = image.GetComponent<Outline>();
+            if (outline == null) outline = image.gameObject.AddComponent<Outline>();
             outline.effectColor = Gold;
             outline.effectDistance = new Vector2(4f, -4f);
         }
@@ -95,7 +98,7 @@ public sealed class GroupManagementOverlay : MonoBehaviour
         BuildOpenButton();
         BuildOverlay();
         // Runs after BuildOverlay; if no parent Canvas was found, overlay is still null and Open
-        // would fail here.
+        // does nothing.
         if (openWhenReady) Open();
     }
 
@@ -120,6 +123,8 @@ public sealed class GroupManagementOverlay : MonoBehaviour
 
     private void Open()
     {
+        // Without a parent Canvas no panel was built, so there is nothing to open.
+        if (overlay == null) return;
         // The caption may still show an earlier error or "copied" text; reset it on every open.
         SetInviteCaption(InviteCaption);
         overlay.SetActive(true);

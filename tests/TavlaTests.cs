@@ -61,6 +61,17 @@ public class TavlaTests : WorldTest
         }
     }
 
+    [Fact]
+    public void OnAScaledCanvasAStillBoardLeavesTheStacksAsTheyAre()
+    {
+        GameObject.Find("Canvas").transform.localScale = new Vector3(0.75f, 0.75f, 1f);
+        Host.RunSeconds(1f);
+        Transform checker = GameObject.Find("P01").transform.GetChild(0);
+        checker.localPosition = new Vector3(5f, 0f, 0f);
+        Host.RunFrames(1);
+        Assert.Equal(5f, checker.localPosition.x);
+    }
+
     [Theory]
     [InlineData(5, 0.92f)]
     [InlineData(6, 0.736f)]

@@ -37,6 +37,14 @@ public class ThemeTests : WorldTest
             Assert.Equal(AspectRatioFitter.AspectMode.EnvelopeParent, Find("Background").GetComponent<AspectRatioFitter>().aspectMode);
     }
 
+    [Fact]
+    public void TheSettingsControlsKeepTheirOwnBackgroundChild()
+    {
+        Open("Settings");
+        foreach (string control in new[] { "VolumeSlider", "SoundToggle" })
+            Assert.Null(GameObject.Find(control).transform.Find("Background").GetComponent<Image>().sprite);
+    }
+
     [Theory]
     [InlineData(AppGameType.King, "KingMainMenu")]
     [InlineData(AppGameType.Okey, "OkeyMyGroups")]

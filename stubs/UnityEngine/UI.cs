@@ -121,6 +121,10 @@ namespace UnityEngine.UI
     {
     }
 
+    public class Toggle : Selectable
+    {
+    }
+
     /// <summary>Sizes its rect to the aspect every frame, as Unity's layout pass keeps it.</summary>
     public class AspectRatioFitter : MonoBehaviour
     {

@@ -168,9 +168,10 @@ namespace BradaRo.UI
                 }
                 foreach (var image in root.GetComponentsInChildren<Image>(true))
                 {
-                    // Images under a Slider are skipped because a slider's own "Background" child
-                    // shares the name.
-                    if (IsBackgroundName(image.gameObject.name) && image.GetComponentInParent<Slider>() == null)
+                    // Images under a Slider or Toggle are skipped because their own "Background"
+                    // child shares the name.
+                    if (IsBackgroundName(image.gameObject.name) && image.GetComponentInParent<Slider>() == null
+                        && image.GetComponentInParent<Toggle>() == null)
                     {
                         image.sprite = sprite;
                         image.type = Image.Type.Simple;
@@ -332,7 +333,8 @@ namespace BradaRo.UI
                         image.sprite = null;
                         image.color = new Color(0.025f, 0.160f, 0.170f, 1f);
                         image.raycastTarget = true;
-                        var outline = image.GetComponent<Outline>() ?? image.gameObject.AddComponent<Outline>();
+                        var outline = image.GetComponent<Outline>();
+                        if (outline == null) outline = image.gameObject.AddComponent<Outline>();
                         outline.enabled = true;
                         outline.effectColor = new Color(0.73f, 0.45f, 0.16f, 1f);
                         outline.effectDistance = new Vector2(5f, -5f);
@@ -345,7 +347,8 @@ namespace BradaRo.UI
                         image.preserveAspect = false;
                         image.color = Color.white;
                         image.raycastTarget = true;
-                        var outline = image.GetComponent<Outline>() ?? image.gameObject.AddComponent<Outline>();
+                        var outline = image.GetComponent<Outline>();
+                        if (outline == null) outline = image.gameObject.AddComponent<Outline>();
                         outline.enabled = false;
                         continue;
                     }
@@ -387,7 +390,8 @@ namespace BradaRo.UI
                             // Rows get a plain dark fill with a border instead of the button artwork.
                             buttonImage.sprite = null;
                             buttonImage.color = new Color(0.12f, 0.085f, 0.06f, 0.88f);
-                            var outline = buttonImage.GetComponent<Outline>() ?? buttonImage.gameObject.AddComponent<Outline>();
+                            var outline = buttonImage.GetComponent<Outline>();
+                            if (outline == null) outline = buttonImage.gameObject.AddComponent<Outline>();
                             outline.effectColor = border;
                             outline.effectDistance = new Vector2(2f, -2f);
                         }
@@ -411,7 +415,8 @@ namespace BradaRo.UI
                     {
                         inputImage.sprite = null;
                         inputImage.color = panel;
-                        var outline = inputImage.GetComponent<Outline>() ?? inputImage.gameObject.AddComponent<Outline>();
+                        var outline = inputImage.GetComponent<Outline>();
+                        if (outline == null) outline = inputImage.gameObject.AddComponent<Outline>();
                         outline.effectColor = border;
                         outline.effectDistance = new Vector2(2f, -2f);
                     }
