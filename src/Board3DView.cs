@@ -144,7 +144,7 @@ public sealed class Board3DView : MonoBehaviour
             badge.transform.SetParent(board, false);
             badge.transform.localPosition = new Vector3(Board3DLayout.X(offsets[i]), 0.254f, 0f);
             badge.transform.localRotation = Quaternion.Euler(90f, 0f, 0f);
-            badge.transform.localScale = new Vector3(1.3499999f, 1.5f, 1f);
+            badge.transform.localScale = new Vector3(1.35f, 1.5f, 1f);
 
             MeshRenderer badgeRenderer = badge.GetComponent<MeshRenderer>();
             badgeRenderer.sharedMaterial = brandMaterial;
@@ -251,15 +251,15 @@ public sealed class Board3DView : MonoBehaviour
         float width = corners[2].x - corners[0].x;
 
         // Yüklü bir reklam bandı varsa panelin üstü bandın altına çekilir.
-        float displayHeightLocal = GoogleTestBannerController.LoadedBannerHeightPixels;
-        float displayTop = displayHeightLocal > 0f
-            ? Mathf.Min(corners[2].y, Screen.height - displayHeightLocal)
+        float bannerHeight = GoogleTestBannerController.LoadedBannerHeightPixels;
+        float displayTop = bannerHeight > 0f
+            ? Mathf.Min(corners[2].y, Screen.height - bannerHeight)
             : corners[2].y;
         // Half a pixel of tolerance stops float noise from counting as a banner overlap. When the
         // banner really does overlap, the usable depth shrinks by reachAdjust world units, and the
         // vertical centre is pushed up by the same amount to match.
         bool mustKeepTop = displayTop < corners[2].y - 0.5f;
-        float reachAdjust = mustKeepTop ? 0.35999998f : 0f;
+        float reachAdjust = mustKeepTop ? 0.36f : 0f;
 
         float height = displayTop - corners[0].y;
         if (width < 8f || height < 8f) return false;
@@ -539,7 +539,7 @@ public sealed class Board3DView : MonoBehaviour
                         // diameter, and a gap of 0.02 or less is ignored. This leaves out
                         // coincident centres, where the direction would be undefined. The tilt
                         // grows as the gap shrinks and is capped at 58°.
-                        if (plateGap > 0.02f && plateGap < 0.90620005f)
+                        if (plateGap > 0.02f && plateGap < 0.9062f)
                         {
                             angle = Mathf.Min(58f, Mathf.Atan2(0.2f, plateGap) * Mathf.Rad2Deg);
                             axis = Vector3.Cross(Vector3.up, toLower / plateGap);
@@ -844,7 +844,7 @@ public sealed class Board3DView : MonoBehaviour
 
     // Duran pullardan ve diğer zardan uzak bir durma yeri arar; bulamazsa
     // denenenler arasında en açık olanı döndürür.
-    private UnityEngine.Vector3 PickRestPosition(DieVisual die, bool rightSide)
+    private Vector3 PickRestPosition(DieVisual die, bool rightSide)
     {
         const float ZarYarıçapı = 0.5475f;
         const float PulAralığı = 0.898f;
@@ -852,7 +852,7 @@ public sealed class Board3DView : MonoBehaviour
         float minX = Board3DLayout.X(717f) + ZarYarıçapı;
         float maxX = Board3DLayout.X(1320f) - ZarYarıçapı;
         float radius = Board3DLayout.Z(39f) - ZarYarıçapı;
-        UnityEngine.Vector3 fallback = board.position;
+        Vector3 fallback = board.position;
         float bestClearance = float.NegativeInfinity;
 
         // There are 48 random candidates in the chosen half. The first one clear of every resting
@@ -861,9 +861,9 @@ public sealed class Board3DView : MonoBehaviour
         // the first candidate is accepted.
         for (int attempt = 0; attempt < 48; attempt++)
         {
-            float x = UnityEngine.Random.Range(minX, maxX) * (rightSide ? 1f : -1f);
-            float z = UnityEngine.Random.Range(-radius, radius);
-            UnityEngine.Vector3 candidate = board.position + new UnityEngine.Vector3(x, 0f, z);
+            float x = Random.Range(minX, maxX) * (rightSide ? 1f : -1f);
+            float z = Random.Range(-radius, radius);
+            Vector3 candidate = board.position + new Vector3(x, 0f, z);
 
             float clearance = float.PositiveInfinity;
             foreach (var other in checkerVisuals.Values)
@@ -871,13 +871,13 @@ public sealed class Board3DView : MonoBehaviour
                 if (!other.used || other.moving) continue;
                 float ox = other.basePosition.x - candidate.x;
                 float oz = other.basePosition.z - candidate.z;
-                clearance = UnityEngine.Mathf.Min(clearance, UnityEngine.Mathf.Sqrt(ox * ox + oz * oz) - PulAralığı);
+                clearance = Mathf.Min(clearance, Mathf.Sqrt(ox * ox + oz * oz) - PulAralığı);
             }
             foreach (var other in dice)
             {
                 if (other == die || !other.transform.gameObject.activeSelf) continue;
-                UnityEngine.Vector3 dx = other.rest - candidate;
-                clearance = UnityEngine.Mathf.Min(clearance, UnityEngine.Mathf.Sqrt(dx.x * dx.x + dx.z * dx.z) - ZarAralığı);
+                Vector3 dx = other.rest - candidate;
+                clearance = Mathf.Min(clearance, Mathf.Sqrt(dx.x * dx.x + dx.z * dx.z) - ZarAralığı);
             }
 
             if (clearance >= 0f) return candidate;
@@ -890,7 +890,7 @@ public sealed class Board3DView : MonoBehaviour
     private float CheckerTopUnder(Vector3 position)
     {
         float top = float.NegativeInfinity;
-        const float reach = 0.82500005f;
+        const float reach = 0.825f;
         foreach (var visual in checkerVisuals.Values)
         {
             if (!visual.used || visual.moving) continue;
