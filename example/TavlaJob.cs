@@ -109,7 +109,7 @@ public static class TavlaJob
         Host.RunSeconds(1f);
 
         Rect panel = Host.ScreenRect((RectTransform)GameObject.Find("BoardPanel").transform);
-        float boardTop = Camera.WorldToScreenPoint(Board.TransformPoint(new Vector3(0f, 0.25f, Board3DLayout.BoardDepth * 0.5f))).y;
+        float boardTop = Camera.WorldToScreenPoint(Board.TransformPoint(new Vector3(0f, Board3DLayout.FeltY, Board3DLayout.BoardDepth * 0.5f))).y;
         Console.WriteLine($"== ad banner {GoogleTestBannerController.LoadedBannerHeightPixels:0} px high at the top; board panel top y {panel.yMax:0}, 3D board's top edge y {boardTop:0}");
         Console.WriteLine("== the opening position: each checker's point, UI screen position, its 3D model's");
         PrintCheckers(view);

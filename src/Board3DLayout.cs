@@ -17,10 +17,10 @@ public static class Board3DLayout
     // and TavlaPulAyarlari's board units are world units.
     private const float PixelsPerUnit = PointPx;
     private const float FeltTop = 39f;
-    private const float CheckerSize = 0.92f;
+    public const float CheckerSize = 0.92f;
     // Five checkers fill a point; more are pushed closer so the stack stays on it.
     private const float PointLength = 5f * CheckerSize;
-    private const float FeltY = 0.25f;
+    public const float FeltY = 0.25f;
 
     public static float BoardWidth => ImageWidth / PixelsPerUnit;
     public static float BoardDepth => ImageHeight / PixelsPerUnit;

@@ -189,7 +189,7 @@ public sealed class Board3DView : MonoBehaviour
     public float GetCheckerUiSize()
     {
         EnsureLayout();
-        return 0.92f * uiPerWorld;
+        return Board3DLayout.CheckerSize * uiPerWorld;
     }
 
     /// <summary>Dikey yığılma aralığı (3B'nin gerçek adımı, UI birimine çevrilmiş).</summary>
@@ -206,9 +206,9 @@ public sealed class Board3DView : MonoBehaviour
     {
         if (!EnsureLayout()) return string.Empty;
 
-        // The board's pick plane is always the felt surface at BoardY + 0.25, the same height the
+        // The board's pick plane is always the felt surface at BoardY + FeltY, the same height the
         // checkers use for KindPoint.
-        Vector3 world = ScreenToPlane(screenPosition, BoardY + 0.25f);
+        Vector3 world = ScreenToPlane(screenPosition, BoardY + Board3DLayout.FeltY);
         return Board3DLayout.PointNameAt(board.InverseTransformPoint(world));
     }
 
@@ -283,7 +283,7 @@ public sealed class Board3DView : MonoBehaviour
         // screenPerWorld, so the vertical field of view and this scale fix the height together.
         float camHeight = Screen.height * 0.5f / (screenPerWorld * Mathf.Tan(halfAngle));
 
-        Vector3 planeCenter = board.position + Vector3.up * 0.25f;
+        Vector3 planeCenter = board.position + Vector3.up * Board3DLayout.FeltY;
         viewCamera.transform.SetPositionAndRotation(
             planeCenter + Vector3.up * camHeight,
             Quaternion.Euler(90f, 0f, 0f));
@@ -299,8 +299,8 @@ public sealed class Board3DView : MonoBehaviour
         viewCamera.projectionMatrix = projection;
 
         // Gerçek ölçek, bir birimlik çuha aralığının UI'daki izdüşümünden ölçülür.
-        Vector2 o1 = WorldToPointsLocal(board.TransformPoint(new Vector3(0f, 0.25f, 0f)));
-        Vector2 o2 = WorldToPointsLocal(board.TransformPoint(new Vector3(1f, 0.25f, 0f)));
+        Vector2 o1 = WorldToPointsLocal(board.TransformPoint(new Vector3(0f, Board3DLayout.FeltY, 0f)));
+        Vector2 o2 = WorldToPointsLocal(board.TransformPoint(new Vector3(1f, Board3DLayout.FeltY, 0f)));
         float gainLocal = Vector2.Distance(o1, o2);
         if (gainLocal <= 0.0001f) return false;
 
@@ -445,7 +445,7 @@ public sealed class Board3DView : MonoBehaviour
         Checker[] checkers = FindObjectsByType<Checker>(FindObjectsSortMode.None);
         float now = Time.unscaledTime;
         float dt = Time.unscaledDeltaTime;
-        float checkerSize = 0.92f * uiPerWorld;
+        float checkerSize = Board3DLayout.CheckerSize * uiPerWorld;
 
         foreach (var checker in checkers)
         {
@@ -468,13 +468,13 @@ public sealed class Board3DView : MonoBehaviour
 
             float lift = visual.kind switch
             {
-                KindPoint => 0.25f,
+                KindPoint => Board3DLayout.FeltY,
                 KindBar => 0.62f,
                 KindBearOff => 0.62f + visual.index * 0.2f,
-                _ => 0.25f + dragLift
+                _ => Board3DLayout.FeltY + dragLift
             };
 
-            Vector3 feltPosition = ScreenToPlane(checker.transform.position, BoardY + 0.25f);
+            Vector3 feltPosition = ScreenToPlane(checker.transform.position, BoardY + Board3DLayout.FeltY);
             // Speed is measured on the felt plane in world units per second. A checker that has
             // just been created has no previous position, so it never registers as moving on its
             // first frame.
@@ -490,7 +490,7 @@ public sealed class Board3DView : MonoBehaviour
             // keeps a short pause during a drag from dropping it onto the stacks.
             visual.moving = visual.kind == KindFloating || now - visual.lastMoveTime < MovingHoldSeconds;
 
-            if (visual.moving) lift = Mathf.Max(lift, 0.25f + dragLift);
+            if (visual.moving) lift = Mathf.Max(lift, Board3DLayout.FeltY + dragLift);
 
             visual.planeY = BoardY + lift;
             visual.screenPosition = visual.checker.transform.position;
@@ -703,7 +703,7 @@ public sealed class Board3DView : MonoBehaviour
 
         float dt = Time.unscaledDeltaTime;
         float now = Time.unscaledTime;
-        float restY = BoardY + 0.25f + 0.365f;
+        float restY = BoardY + Board3DLayout.FeltY + 0.365f;
 
         GameController game = GameController.Instance;
         int rollSerial = game != null ? game.DiceRollSerial : 0;
