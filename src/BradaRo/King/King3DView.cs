@@ -171,8 +171,7 @@ namespace BradaRo.King
             if (back != null && backMaterial != null)
             {
                 // The serialized materials are copied, not edited. OnDestroy frees the copies.
-                Material replacement = new Material(backMaterial) { name = "King3D Back (look)" };
-                lookBack = replacement;
+                lookBack = new Material(backMaterial) { name = "King3D Back (look)" };
                 lookBack.mainTexture = back.texture;
                 // From here on, new cards use the look's copy. Cards made earlier keep the
                 // material they already had.
@@ -181,8 +180,7 @@ namespace BradaRo.King
 
             if (edgeMaterial != null)
             {
-                Material replacement = new Material(edgeMaterial) { name = "King3D Edge (look)" };
-                lookEdge = replacement;
+                lookEdge = new Material(edgeMaterial) { name = "King3D Edge (look)" };
                 lookEdge.SetColor("_BaseColor", look.cardEdge);
                 edgeMaterial = lookEdge;
             }
@@ -535,7 +533,7 @@ namespace BradaRo.King
                 float handYaw = SeatYaw[relative];
                 float yawRad = handYaw * Mathf.Deg2Rad;
                 // The fan's own axes on screen: up the fan, and along the cards.
-                Vector2 out2 = new Vector2(Mathf.Sin(yawRad), Mathf.Cos(yawRad));
+                Vector2 outward = new Vector2(Mathf.Sin(yawRad), Mathf.Cos(yawRad));
                 Vector2 along = new Vector2(Mathf.Cos(yawRad), -Mathf.Sin(yawRad));
                 // This uses the same arc rule as the hand fan, with its own step.
                 float arcRadius = spacing / (FanStepDegrees * Mathf.Deg2Rad);
@@ -553,7 +551,7 @@ namespace BradaRo.King
                     float t = degrees * Mathf.Deg2Rad;
                     Vector2 cardCenter = hub
                         + along * (arcRadius * Mathf.Sin(t))
-                        - out2 * (arcRadius * (1f - Mathf.Cos(t)));
+                        - outward * (arcRadius * (1f - Mathf.Cos(t)));
                     // Each later fan card is raised 0.004, so overlapping backs stack instead of
                     // z-fighting.
                     float height = baseHeight + index * 0.004f;
@@ -1123,14 +1121,14 @@ namespace BradaRo.King
 
             if (glow == null)
             {
-                var gameObject = new GameObject("King3D Lead Glow");
-                gameObject.transform.SetParent(transform, false);
-                gameObject.AddComponent<MeshFilter>().sharedMesh = cardMesh;
-                MeshRenderer renderer = gameObject.AddComponent<MeshRenderer>();
+                var glowObject = new GameObject("King3D Lead Glow");
+                glowObject.transform.SetParent(transform, false);
+                glowObject.AddComponent<MeshFilter>().sharedMesh = cardMesh;
+                MeshRenderer renderer = glowObject.AddComponent<MeshRenderer>();
                 renderer.sharedMaterials = new[] { glowMaterial, glowMaterial, glowMaterial };
                 renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 renderer.receiveShadows = false;
-                glow = gameObject.transform;
+                glow = glowObject.transform;
             }
 
             if (!glow.gameObject.activeSelf)
