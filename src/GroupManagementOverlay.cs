@@ -424,7 +424,7 @@ public sealed class GroupManagementOverlay : MonoBehaviour
     }
 
     // Secili grup artik gecersiz: mesaj okunduktan sonra secim silinir ve sahne yeniden yuklenir.
-    private System.Collections.IEnumerator ReloadGroupsAfterAction()
+    private IEnumerator ReloadGroupsAfterAction()
     {
         // Realtime wait, so the result message stays readable for 2.5 seconds even when
         // Time.timeScale is zero.
@@ -716,7 +716,7 @@ public sealed class GroupManagementOverlay : MonoBehaviour
         text.alignment = TextAlignmentOptions.Center;
         // The tint is applied to the text colour only; the sprite keeps its own colour when a
         // theme sprite exists.
-        text.color = tint == Color.white ? Color.white : tint;
+        text.color = tint;
         text.fontStyle = FontStyles.Bold;
         return button;
     }
@@ -737,7 +737,7 @@ public sealed class GroupManagementOverlay : MonoBehaviour
     {
         // The RectTransform is created together with the object, so UI components are added to a
         // UI transform from the start.
-        var obj = new GameObject(name, new System.Type[] { typeof(RectTransform) });
+        var obj = new GameObject(name, typeof(RectTransform));
         foreach (var component in components) obj.AddComponent(component);
         // worldPositionStays false keeps the local layout values instead of changing them to hold
         // the world position.
