@@ -19,12 +19,11 @@ namespace BradaRo.Okey
             List<int> hand = game.Hands[player];
             int okeyKind = game.OkeyKind;
             Okey101Open opened = game.Opened[player];
-            bool direct;
             if (opened != Okey101Open.None)
             {
                 foreach (OkeyTableMeld meld in game.Melds)
                 {
-                    if (OkeyMeldRules.CanLayOff(meld, tile, okeyKind, out direct))
+                    if (OkeyMeldRules.CanLayOff(meld, tile, okeyKind, out _))
                     {
                         return true;
                     }
@@ -233,7 +232,7 @@ namespace BradaRo.Okey
                     }
                     for (int i = 0; i < game.Melds.Count; i++)
                     {
-                        if (OkeyMeldRules.CanLayOff(game.Melds[i], tile, okeyKind, out bool direct))
+                        if (OkeyMeldRules.CanLayOff(game.Melds[i], tile, okeyKind, out _))
                         {
                             bestTile = tile;
                             bestMeld = i;
