@@ -289,7 +289,7 @@ namespace BradaRo.UI
             var text = new Color(0.96f, 0.90f, 0.76f, 1f);
             var panel = new Color(0.105f, 0.075f, 0.055f, 0.94f);
             var border = new Color(0.63f, 0.48f, 0.24f, 1f);
-            var button = LoadSprite(pickerPanels ? "GameSelectionTheme/button_gray" : "GameSelectionTheme/button_neutral");
+            var buttonSprite = LoadSprite(pickerPanels ? "GameSelectionTheme/button_gray" : "GameSelectionTheme/button_neutral");
             var panelSprite = LoadSprite("GameSelectionTheme/panel_gray");
             bool tavlaGroupTheme = scene.name == "MyGroups" && !GroupNavigationContext.IsManagement;
             var tavlaButton = tavlaGroupTheme ? LoadSprite("TavlaTheme/Button_WalnutTeal") : null;
@@ -373,7 +373,7 @@ namespace BradaRo.UI
                     var buttonImage = selectableButton.targetGraphic as Image;
                     if (buttonImage != null)
                     {
-                        bool event_row = selectableButton.gameObject.name.Contains("Row");
+                        bool isRow = selectableButton.gameObject.name.Contains("Row");
                         // In the Tavla group theme every button, rows included, gets the
                         // walnut-teal sprite.
                         if (tavlaButton != null)
@@ -385,7 +385,7 @@ namespace BradaRo.UI
                             var tavlaOutline = buttonImage.GetComponent<Outline>();
                             if (tavlaOutline != null) tavlaOutline.enabled = false;
                         }
-                        else if (event_row && !pickerPanels)
+                        else if (isRow && !pickerPanels)
                         {
                             // Rows get a plain dark fill with a border instead of the button artwork.
                             buttonImage.sprite = null;
@@ -397,7 +397,7 @@ namespace BradaRo.UI
                         }
                         else
                         {
-                            buttonImage.sprite = button;
+                            buttonImage.sprite = buttonSprite;
                             buttonImage.type = Image.Type.Simple;
                             buttonImage.preserveAspect = false;
                             buttonImage.color = gameSelection ? GameSelectionTheme.ButtonTint : Color.white;
